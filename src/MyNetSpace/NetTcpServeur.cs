@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Net;
 using System.Text;
 using System.Threading;
 using System.Net.Sockets;
@@ -33,6 +36,10 @@ namespace MyNetSpace
         public System.Threading.AutoResetEvent StopEvent;
         public string ContID;
         public NetworkStream stream;
+        public event Action<ushort, string> OnError;
+        public event Action<ushort, string> OnDataIn;
+        public event Action<ushort, ushort, string> OnConnected;
+        public event Action<ushort, ushort, string> OnDisconnected;
         public NetTcpServeur()
             : base()
         {
@@ -55,7 +62,7 @@ namespace MyNetSpace
         }
         public int GetConnectionCount()
         {
-            return 0;
+            return Connected ? 1 : 0;
         }
 
         public int SetListening([MarshalAs(UnmanagedType.U1)] bool etat)
@@ -78,7 +85,8 @@ namespace MyNetSpace
             // Every call with true starts a new listening thread and returns 1. Port must be set
             // before this call.
             Thread newthr = new Thread(ThreadProc);
-            
+            tWorker = newthr;
+            this.ThreadWorking = true;
            
             newthr.Start();
             return 1;
@@ -95,14 +103,14 @@ namespace MyNetSpace
         // L'event Error en haut niveau
         public unsafe int FireError(ushort* usErrorCode,sbyte* *lpszDescription)
         {
-         
+            OnError?.Invoke(*usErrorCode, new string(*lpszDescription));
             return 0;
         }
 
         // L'event DataIn en haut niveau
         public unsafe int FireDataIn(ushort* usConnectionID, sbyte* *lpText, ushort* lenText, int* bEOL)
         {
-         
+            OnDataIn?.Invoke(*usConnectionID, Encoding.UTF8.GetString((byte*)*lpText, *lenText));
                 return 0;
         }
         /// <summary>
@@ -110,7 +118,7 @@ namespace MyNetSpace
         /// </summary>
         public unsafe int FireConnected(ushort* usConnectionID, ushort* usStatusCode,sbyte* *lpszDescription)
         {
-        
+            OnConnected?.Invoke(*usConnectionID, *usStatusCode, new string(*lpszDescription));
             return 0;
 
         }
@@ -119,7 +127,7 @@ namespace MyNetSpace
         /// </summary>
         public unsafe int FireDisconnected(ushort* usConnectionId, ushort* usStatusCode,sbyte* *lpszDescription)
         {
-           
+            OnDisconnected?.Invoke(*usConnectionId, *usStatusCode, new string(*lpszDescription));
                
                return 0;
         }
@@ -145,7 +153,117 @@ namespace MyNetSpace
 
         public int DisconnectAllConnected()
         {
+            stream?.Close();
             return 0;
+        }
+
+        // Chaîne C terminée par 0, dans l'encodage lu par new string(sbyte*)
+        private static byte[] Ansi(string s)
+        {
+            return Encoding.Default.GetBytes(s + "\0");
+        }
+
+        // Attend la fin de l'opération ; vrai si StopEvent arrive avant
+        private bool Stopped(IAsyncResult ar)
+        {
+            return WaitHandle.WaitAny(new WaitHandle[] { StopEvent, ar.AsyncWaitHandle }) == 0;
+        }
+
+        // Thread d'écoute : un client à la fois, découpage des trames 0x02 ... 0x04
+        private unsafe void ThreadProc()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Any, Port);
+            TcpClient client = null;
+            byte[] buf = new byte[4096];
+            byte[] trame = new byte[ushort.MaxValue];
+            ushort status = 0;
+            try
+            {
+                listener.Start();
+                Started = true;
+                while (true)
+                {
+                    IAsyncResult ar = listener.BeginAcceptTcpClient(null, null);
+                    if (Stopped(ar))
+                        return;
+                    client = listener.EndAcceptTcpClient(ar);
+                    stream = client.GetStream();
+                    Connected = true;
+                    ushort id = ++TheConID;
+                    currentstate = (int)TcpReceiveState.waitsof;
+                    fixed (byte* p = Ansi(client.Client.RemoteEndPoint.ToString()))
+                    {
+                        sbyte* desc = (sbyte*)p;
+                        FireConnected(&id, &status, &desc);
+                        try
+                        {
+                            while (true)
+                            {
+                                IAsyncResult rd = stream.BeginRead(buf, 0, buf.Length, null, null);
+                                if (Stopped(rd))
+                                    return;
+                                int n = stream.EndRead(rd);
+                                if (n == 0)
+                                    break;
+                                for (int i = 0; i < n; i++)
+                                {
+                                    if (IsStartOfFrame(buf[i]))
+                                    {
+                                        currentstate = (int)TcpReceiveState.waiteof;
+                                        curpos = 0;
+                                    }
+                                    else if (currentstate == (int)TcpReceiveState.waiteof)
+                                    {
+                                        if (IsEndOfFrame(buf[i]))
+                                            currentstate = (int)TcpReceiveState.haveframe;
+                                        else if (curpos < trame.Length)
+                                            trame[curpos++] = buf[i];
+                                    }
+                                    if (currentstate == (int)TcpReceiveState.haveframe)
+                                    {
+                                        fixed (byte* t = trame)
+                                        {
+                                            sbyte* text = (sbyte*)t;
+                                            ushort len = (ushort)curpos;
+                                            int eol = 1;
+                                            FireDataIn(&id, &text, &len, &eol);
+                                        }
+                                        Count++;
+                                        currentstate = (int)TcpReceiveState.waitsof;
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                        {
+                        }
+                        client.Close();
+                        Connected = false;
+                        stream = null;
+                        FireDisconnected(&id, &status, &desc);
+                    }
+                }
+            }
+            catch (SocketException e)
+            {
+                ThreadWorking = false;
+                ushort code = (ushort)e.ErrorCode;
+                fixed (byte* p = Ansi(e.Message))
+                {
+                    sbyte* desc = (sbyte*)p;
+                    FireError(&code, &desc);
+                }
+            }
+            finally
+            {
+                if (client != null)
+                    client.Close();
+                listener.Stop();
+                Connected = false;
+                stream = null;
+                Started = false;
+                ThreadWorking = false;
+            }
         }
 
         
