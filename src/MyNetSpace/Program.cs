@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Net.Sockets;
 
@@ -33,4 +34,28 @@ namespace MyNetSpace
         }
 
       }
+
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.WriteLine("usage: MyNetSpace.exe PORT");
+                return;
+            }
+            NetTcpServeur serveur = new NetTcpServeur();
+            serveur.SetLocalPort(int.Parse(args[0]));
+            serveur.OnConnected += (id, status, description) => Console.WriteLine("connected " + id + " " + description);
+            serveur.OnDataIn += (id, text) => Console.WriteLine(text);
+            serveur.OnDisconnected += (id, status, description) => Console.WriteLine("disconnected " + id);
+            serveur.OnError += (code, description) => Console.WriteLine("error " + code + " " + description);
+            serveur.SetListening(true);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+                serveur.Send(line + "\n");
+            serveur.SetListening(false);
+            serveur.tWorker.Join();
+        }
+    }
 }
