@@ -20,13 +20,13 @@ namespace ATL
 		[SpecialName]
 		public static unsafe void CopyFrom(NativeCell* target, NativeCell* source)
 		{
-			Module1.ano(target, source);
+			Module1.Copy(target, source);
 		}
 
 		[SpecialName]
 		public static unsafe void Release(NativeCell* cell)
 		{
-			Module1.aoj(cell);
+			Module1.Clear(cell);
 		}
 	}
 }
