@@ -33,7 +33,7 @@ namespace MyNetSpace
         public ulong Count;
         public int Port = 0;
         public Thread tWorker;
-        public System.Threading.AutoResetEvent StopEvent;
+        public AutoResetEvent StopEvent;
         public string ContID;
         public NetworkStream stream;
         public event Action<ushort, string> OnError;
@@ -41,11 +41,10 @@ namespace MyNetSpace
         public event Action<ushort, ushort, string> OnConnected;
         public event Action<ushort, ushort, string> OnDisconnected;
         public NetTcpServeur()
-            : base()
         {
             // Starts unsignaled. One Set releases a single waiter, and the event then resets
             // itself.
-            StopEvent = new System.Threading.AutoResetEvent(false);
+            StopEvent = new AutoResetEvent(false);
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool IsEndOfFrame(byte b)

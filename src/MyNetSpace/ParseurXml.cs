@@ -2,7 +2,7 @@ using System;
 
 namespace MyNetSpace
 {
-    public class ParseurXml: System.Object
+    public class ParseurXml
     {
        
 

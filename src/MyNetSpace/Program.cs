@@ -15,7 +15,7 @@ namespace MyNetSpace
         public bool ThreadWorking;
         public bool Started;
         public ulong Count;
-        public System.Threading.AutoResetEvent StopEvent;
+        public AutoResetEvent StopEvent;
         public string ContID;
 
 
