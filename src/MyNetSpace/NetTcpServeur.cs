@@ -83,11 +83,10 @@ namespace MyNetSpace
 
             // Every call with true starts a new listening thread and returns 1. Port must be set
             // before this call.
-            Thread newthr = new Thread(ThreadProc);
-            tWorker = newthr;
+            tWorker = new Thread(ThreadProc);
             this.ThreadWorking = true;
            
-            newthr.Start();
+            tWorker.Start();
             return 1;
         }
 
