@@ -39,7 +39,6 @@ namespace d
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
-				RuntimeHelpers.PrepareConstrainedRegions();
 				Monitor.Enter(@lock, ref lockTaken);
 				// Preparing the delegate ahead of time keeps it from needing compilation while the
 				// domain is shutting down.
@@ -63,7 +62,6 @@ namespace d
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
-				RuntimeHelpers.PrepareConstrainedRegions();
 				Monitor.Enter(@lock, ref lockTaken);
 				// Enumerating a Stack runs the handlers in reverse order of registration, so the
 				// last one added runs first.
