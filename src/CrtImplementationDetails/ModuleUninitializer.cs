@@ -5,7 +5,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Security;
 using System.Threading;
 
-namespace d
+namespace CrtImplementationDetails
 {
 	/// <summary>
 	/// This class is used to run the registered handlers when the appdomain is unloaded or the process exits.
